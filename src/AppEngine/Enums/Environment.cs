@@ -1,0 +1,8 @@
+namespace AppEngine.Enums;
+
+public enum Environment
+{
+    Develop,
+    Development,
+    Production
+}
