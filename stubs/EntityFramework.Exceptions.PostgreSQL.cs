@@ -10,10 +10,6 @@ namespace EntityFramework.Exceptions.PostgreSQL;
 
 public class UniqueConstraintException(string message, Exception innerException) : DbUpdateException(message, innerException);
 
-public class ReferenceConstraintException(string message, Exception innerException) : DbUpdateException(message, innerException);
-
-public class CannotInsertNullException(string message, Exception innerException) : DbUpdateException(message, innerException);
-
 public static class ExceptionProcessorExtensions
 {
     public static DbContextOptionsBuilder UseExceptionProcessor(this DbContextOptionsBuilder optionsBuilder)
@@ -26,19 +22,9 @@ internal class ExceptionProcessorInterceptor : SaveChangesInterceptor
 {
     public override void SaveChangesFailed(DbContextErrorEventData eventData)
     {
-        if (eventData.Exception is DbUpdateException { InnerException: PostgresException error } exception)
+        if (eventData.Exception is DbUpdateException { InnerException: PostgresException { SqlState: PostgresErrorCodes.UniqueViolation } error } exception)
         {
-            DbUpdateException typed = error.SqlState switch
-            {
-                PostgresErrorCodes.UniqueViolation => new UniqueConstraintException(error.MessageText, exception),
-                PostgresErrorCodes.ForeignKeyViolation => new ReferenceConstraintException(error.MessageText, exception),
-                PostgresErrorCodes.NotNullViolation => new CannotInsertNullException(error.MessageText, exception),
-                _ => null
-            };
-            if (typed != null)
-            {
-                throw typed;
-            }
+            throw new UniqueConstraintException(error.MessageText, exception);
         }
     }
 
